@@ -15,8 +15,6 @@ for (var line = Console.ReadLine(); line != null && line != "quit"; line = Conso
         GameObject.Find(words[1])?.SendMessage(words[2], words[3]);
     } else if (int.TryParse(words[0], out var number)) {
         GUI.Press(number, line.Length > words[0].Length ? line.Substring(words[0].Length + 1) : null);
-    } else {
-        Console.WriteLine("Type N, N TEXT, send OBJECT METHOD TEXT or quit.");
     }
     RunFrames();
 }

@@ -78,7 +78,7 @@ public class Idnet : MonoBehaviour {
     ///     Ends the session and clears the cached user.
     /// </summary>
     public void Logout() {
-        Call("logout", new { }, result => result, Report("Logout"));
+        Call("logout", new { }, "Logout");
         User.LogOut();
     }
 
@@ -89,7 +89,7 @@ public class Idnet : MonoBehaviour {
     }
 
     public void PostHighscore(int score) {
-        Call("score", new { score }, result => result, Report("Post highscore " + score));
+        Call("score", new { score }, "Post highscore " + score);
     }
 
     public void Leaderboard() {
@@ -112,11 +112,11 @@ public class Idnet : MonoBehaviour {
     ///     Saves the value as JSON under the key, for this user.
     /// </summary>
     public void Post<T>(string key, T value) {
-        Call("post", new { key, value = JsonConvert.SerializeObject(value) }, result => result, Report("Save '" + key + "'"));
+        Call("post", new { key, value = JsonConvert.SerializeObject(value) }, "Save '" + key + "'");
     }
 
     public void DeleteKey(string key) {
-        Call("delete", new { key }, result => result, Report("Delete '" + key + "'"));
+        Call("delete", new { key }, "Delete '" + key + "'");
     }
 
     public void ListAchievements() {
@@ -125,7 +125,7 @@ public class Idnet : MonoBehaviour {
     }
 
     public void UnlockAchievement(AchievementUnlocker unlocker) {
-        Call("unlock", new { name = unlocker.Name, key = unlocker.Key }, result => result, Report("Unlock '" + unlocker.Name + "'"));
+        Call("unlock", new { name = unlocker.Name, key = unlocker.Key }, "Unlock '" + unlocker.Name + "'");
     }
 
     /// <summary>
@@ -182,14 +182,17 @@ public class Idnet : MonoBehaviour {
         });
     }
 
-    private static Action<JToken, Exception> Report(string what) {
-        return (result, e) => {
+    /// <summary>
+    ///     A call whose outcome is only logged.
+    /// </summary>
+    private void Call(string action, object body, string what) {
+        Call(action, body, result => result, (result, e) => {
             if (e != null) {
                 Debug.LogError(what + " failed: " + e.Message);
             } else {
                 Debug.Log(what + " done.");
             }
-        };
+        });
     }
 
     private void Show(string title, List<string> lines) {

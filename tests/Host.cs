@@ -4,6 +4,7 @@ using System.Linq;
 using System.IO;
 using System.Net.Http;
 using System.Text;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading;
 
@@ -20,9 +21,6 @@ public sealed class Host : IDisposable {
     public Host() : this(null) {
     }
 
-    /// <summary>
-    ///     Starts the server, with the apps file given or its own.
-    /// </summary>
     internal Host(string apps) {
         var start = Start("stubs/Server", "Server", "--urls http://127.0.0.1:0" + (apps == null ? "" : " --apps " + apps));
         _server = Process.Start(start);
@@ -34,7 +32,7 @@ public sealed class Host : IDisposable {
     public string Url { get; }
 
     /// <summary>
-    ///     The server's log once it holds the text, or as it is after ten seconds.
+    ///     The server's log once it holds the text, or after ten seconds.
     /// </summary>
     public string WaitForLog(string text) {
         for (var i = 0; i < 100; i++) {
@@ -65,11 +63,12 @@ public sealed class Host : IDisposable {
     }
 
     /// <summary>
-    ///     Calls the account service directly, as another client of it would.
+    ///     Saves the JSON under the key for the app, as another client of the service would.
     /// </summary>
-    public void Call(string action, string json) {
+    public void Save(string token, string key, string json) {
+        var body = JsonSerializer.Serialize(new { appId = "YOUR_APP_ID", token, key, value = json });
         using var client = new HttpClient();
-        client.PostAsync(Url + "/api/" + action, new StringContent(json, Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+        client.PostAsync(Url + "/api/post", new StringContent(body, Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
     }
 
     public static string NewPrefs() {

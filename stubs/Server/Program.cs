@@ -49,20 +49,20 @@ app.MapPost("/api/{action}", (string action, Request r) => {
                 return Session(player, r.Token);
             case "logout":
                 sessions.Remove(r.Token);
-                return Results.Json(new { });
+                return Results.Ok();
             case "profile":
                 return Results.Json(new { player.Nickname, player.Email, player.Pid });
             case "score":
                 scores.Add((r.AppId, player, r.Score));
-                return Results.Json(new { });
+                return Results.Ok();
             case "post":
                 saved[(r.AppId, player.Pid, r.Key)] = r.Value;
-                return Results.Json(new { });
+                return Results.Ok();
             case "get":
                 return Results.Json(new { r.Key, value = saved.GetValueOrDefault((r.AppId, player.Pid, r.Key)) });
             case "delete":
                 saved.Remove((r.AppId, player.Pid, r.Key));
-                return Results.Json(new { });
+                return Results.Ok();
             case "achievements":
                 return Results.Json(achievements.Select(a => new { a.Name, unlocked = unlocked.Contains((r.AppId, player.Pid, a.Name)) }));
             case "unlock":
@@ -70,7 +70,7 @@ app.MapPost("/api/{action}", (string action, Request r) => {
                     return Refuse(403, "Wrong achievement name or key.");
                 }
                 unlocked.Add((r.AppId, player.Pid, r.Name));
-                return Results.Json(new { });
+                return Results.Ok();
         }
         return Refuse(404, "Unknown call.");
     }

@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
@@ -138,9 +137,9 @@ namespace UnityEngine {
     ///     Kept in the file that UNITY_PLAYERPREFS names, else PlayerPrefs.json.
     /// </summary>
     public static class PlayerPrefs {
-        private static readonly string File = Environment.GetEnvironmentVariable("UNITY_PLAYERPREFS") ?? "PlayerPrefs.json";
-        private static readonly Dictionary<string, string> Values = System.IO.File.Exists(File)
-            ? JsonSerializer.Deserialize<Dictionary<string, string>>(System.IO.File.ReadAllText(File))
+        private static readonly string Path = Environment.GetEnvironmentVariable("UNITY_PLAYERPREFS") ?? "PlayerPrefs.json";
+        private static readonly Dictionary<string, string> Values = System.IO.File.Exists(Path)
+            ? JsonSerializer.Deserialize<Dictionary<string, string>>(System.IO.File.ReadAllText(Path))
             : new Dictionary<string, string>();
 
         public static bool HasKey(string key) {
@@ -162,7 +161,7 @@ namespace UnityEngine {
         }
 
         private static void Save() {
-            System.IO.File.WriteAllText(File, JsonSerializer.Serialize(Values));
+            System.IO.File.WriteAllText(Path, JsonSerializer.Serialize(Values));
         }
     }
 
@@ -318,20 +317,11 @@ namespace UnityEngine {
         public static int height = 768;
     }
 
+    /// <summary>
+    ///     Only named: nothing is rendered here.
+    /// </summary>
     public struct Color {
-        public float r, g, b, a;
-
-        public Color(float r, float g, float b) {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            a = 1;
-        }
-
-        public static Color cyan => new Color(0, 1, 1);
-        public static Color green => new Color(0, 1, 0);
-        public static Color yellow => new Color(1, 0.92f, 0.016f);
-        public static Color red => new Color(1, 0, 0);
+        public static Color cyan, green, yellow, red;
     }
 
     public struct Vector3 {

@@ -59,10 +59,7 @@ namespace UnityEngine {
 
         public GameObject gameObject { get; internal set; }
 
-        public string name {
-            get { return gameObject.name; }
-            set { gameObject.name = value; }
-        }
+        public string name => gameObject.name;
 
         /// <summary>
         ///     Runs the routine up to its first yield; the host resumes it each frame.

@@ -17,7 +17,7 @@ public class Idnet : MonoBehaviour {
 
     private static Idnet _instance;
 
-    private string _baseUrl = LIVE_URL;
+    private string _baseUrl;
 
     /// <summary>
     ///     Title of Idnet's own window, null while it is hidden.

@@ -221,8 +221,8 @@ public class IdnetSample : MonoBehaviour {
     /// No callbacks are passed, so failures of these saves are not reported here.
     /// </summary>
     private static void SaveUserDataExampleCode() {
-        // Save string value with key 'MessageOfTheDay10'
-        Idnet.I.Post("MessageOfTheDay10", "Hello World");
+        // Save string value with key 'MessageOfTheDay'
+        Idnet.I.Post("MessageOfTheDay", "Hello World");
 
         // Save int array with key 'ProgressData'
         Idnet.I.Post("ProgressData", new[] {-5, 7, 1000, 2});

@@ -106,7 +106,7 @@ public class JobTests : IClassFixture<Host> {
         Assert.Contains("Retrieved 'VectorPos' with value '(1.2, 1.2, 1.2)'.", got);
         Assert.Contains("Example UserProgress: \n5\n545\n3\n20.5\nBig Character\nTrue", got);
         Assert.Contains("Example UserData: \nSample\nPlayer\n100\nTrue", got);
-        Assert.DoesNotContain("MessageOfTheDay", got);
+        Assert.Contains("Retrieved 'MessageOfTheDay' with value 'Hello World", got);
     }
 
     [Fact]

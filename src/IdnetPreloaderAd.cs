@@ -88,7 +88,7 @@ public class IdnetPreloaderAd : MonoBehaviour {
             // The tracker id is stored per app id. Until one is stored, the tracker segment of the
             // URL stays empty, which leaves the triple slash.
             if (!PlayerPrefs.HasKey("tracker_id" + Idnet.AppId)) {
-                var url = "http://rpc.trafficflux.com/json/pre_roll-1///games/idnet-" + Idnet.AppId + "/" + referrerDomain + "/content.json";
+                var url = TRAFFICFLUX_URL + "//games/idnet-" + Idnet.AppId + "/" + referrerDomain + "/content.json";
                 www = new WWW(url);
             } else {
                 var url = TRAFFICFLUX_URL + PlayerPrefs.GetString("tracker_id" + Idnet.AppId) + "//games/idnet-" + Idnet.AppId + "/" + referrerDomain + "/content.json";

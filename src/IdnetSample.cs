@@ -270,7 +270,7 @@ public class IdnetSample : MonoBehaviour {
         GUI.Box(area, "IDNET");
         // Inset by BORDER on every side. The space below clears the box title.
         GUILayout.BeginArea(new Rect(area.x + BORDER, area.y + BORDER, area.width - BORDER_X2, area.height - BORDER_X2));
-        GUILayout.Space(20);
+        GUILayout.Space(BORDER_X2);
         GUILayout.BeginHorizontal();
         {
             GUILayout.BeginVertical();

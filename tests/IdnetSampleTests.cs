@@ -6,16 +6,16 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
-///     The jobs of IdnetSample's console, pressed as a player would in the example, against the
+///     The buttons of IdnetSample's console, pressed as a player would in the example, against the
 ///     stand-in server. Controls are numbered as the console draws them.
 /// </summary>
-public class JobTests : IClassFixture<Host> {
+public class IdnetSampleTests : IClassFixture<Host> {
     private readonly Host _host;
     private readonly string _prefs = Host.NewPrefs();
     private readonly string _email = Guid.NewGuid().ToString("N") + "@test";
     private readonly string _nickname = "Player" + Guid.NewGuid().ToString("N").Substring(0, 6);
 
-    public JobTests(Host host) {
+    public IdnetSampleTests(Host host) {
         _host = host;
     }
 
